@@ -43,7 +43,7 @@ namespace DriverInstaller
             try
             {
                 // Install driver
-                Setupapi.InstallHinfSection(IntPtr.Zero, IntPtr.Zero, vcomDriverFile, 0);
+                Setupapi.InstallHinfSection(IntPtr.Zero, IntPtr.Zero, "DefaultInstall 132 " + vcomDriverFile, 0);
             }
             catch (Exception ex)
             {
@@ -131,7 +131,7 @@ namespace DriverInstaller
             /// <param name="ModuleHandle">The handle of the DLL module that contains the specified internal function. This is equivalent to the application's instance handle, which is returned by the GetModuleHandle function.</param>
             /// <param name="CmdLineBuffer">The second parameter of the internal function. This is usually a string that the caller passed in to rundll32.exe as the DLL name.</param>
             /// <param name="nCmdShow">The third parameter that was passed in to the internal function. This is typically an integer that identifies how a window is to be shown. The following values that are defined in winuser.h: SW_HIDE,	SW_RESTORE,	SW_SHOW,	SW_SHOWDEFAULT,	SW_SHOWMAXIMIZED,	SW_SHOWMINIMIZED,	SW_SHOWMINNOACTIVE,	SW_SHOWNA,	SW_SHOWNOACTIVATE,	SW_SHOWNORMAL</param>
-            [DllImport("Setupapi.dll", EntryPoint = "InstallHinfSection", CallingConvention = CallingConvention.StdCall)]
+            [DllImport("Setupapi.dll", EntryPoint = "InstallHinfSection", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
             public static extern void InstallHinfSection([In] IntPtr hwnd, [In] IntPtr ModuleHandle, [In][MarshalAs(UnmanagedType.LPWStr)] string CmdLineBuffer, int nCmdShow);
 
         }

@@ -1,13 +1,14 @@
 /*
  * Stand-in for Windows' Setupapi.dll, built as libSetupapi.so so that Mono finds it for Driver.cs.
- * InstallHinfSection installs nothing: it appends the command line it is handed to
- * setupapi.app.log in the current folder, so that a run shows which INF the installer asked for.
+ * Like Windows' Setupapi.dll it exports the wide InstallHinfSectionW and no plain InstallHinfSection.
+ * It installs nothing: it appends the command line it is handed ("<section> <reboot mode> <INF path>")
+ * to setupapi.app.log in the current folder, so that a run shows what the installer asked for.
  */
 #include <iconv.h>
 #include <stdint.h>
 #include <stdio.h>
 
-void InstallHinfSection(void *hwnd, void *moduleHandle, const uint16_t *cmdLine, int nCmdShow)
+void InstallHinfSectionW(void *hwnd, void *moduleHandle, const uint16_t *cmdLine, int nCmdShow)
 {
     /* The command line comes as UTF-16, as Driver.cs marshals it; the log is written as UTF-8. */
     size_t length = 0;

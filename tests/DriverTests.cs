@@ -40,7 +40,7 @@ namespace DriverInstaller.Tests
             RunAfterInstall();
 
             string inf = Path.Combine(Path.Combine(Path.Combine(driverFolder, "DAVE_VCOM"), "inf"), "driver.inf");
-            Assert.Contains(inf, File.ReadAllLines(Path.Combine(root, "setupapi.app.log")));
+            Assert.Contains("DefaultInstall 132 " + inf, File.ReadAllLines(Path.Combine(root, "setupapi.app.log")));
         }
 
         [Fact]
